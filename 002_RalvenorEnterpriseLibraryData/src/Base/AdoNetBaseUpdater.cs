@@ -744,6 +744,46 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
             AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.TraceSqlError("UPDATE of row '" + DumpBuilder.Dump(Row) + "' based upon SP", cmd, x);
         }
 
+        /// <summary>
+        /// Traces a statement through the querier's SQL tracing.
+        /// </summary>
+        protected static void TraceSql(string sql, bool before, DataTable table)
+        {
+            AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.TraceSql(sql, before, table);
+        }
+
+        /// <summary>
+        /// Traces a command through the querier's SQL tracing.
+        /// </summary>
+        protected static void TraceSql(IDbCommand command, bool before, DataTable table)
+        {
+            AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.TraceSql(command, before, table);
+        }
+
+        /// <summary>
+        /// Traces a failed statement through the querier's SQL tracing.
+        /// </summary>
+        protected static void TraceSqlError(string sql, Exception x)
+        {
+            AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.TraceSqlError(sql, x);
+        }
+
+        /// <summary>
+        /// Traces a failed command through the querier's SQL tracing.
+        /// </summary>
+        protected static void TraceSqlError(IDbCommand command, Exception x)
+        {
+            AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.TraceSqlError(command, x);
+        }
+
+        /// <summary>
+        /// Tells SQL text from a stored procedure name, as the querier does.
+        /// </summary>
+        protected static CommandType DetectCommandType(string spName)
+        {
+            return AdoNetBaseQuerier<TCommand, TConnection, TDataAdapter, TParameter>.DetectCommandType(spName);
+        }
+
         private AdoNetLockGuard lockCheck()
         {
             return new AdoNetLockGuard(LockObject);

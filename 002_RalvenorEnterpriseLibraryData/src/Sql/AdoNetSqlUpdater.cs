@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
+using Ralvenor.EnterpriseLibrary.Common;
 using Ralvenor.EnterpriseLibrary.Data.Base;
 using Ralvenor.EnterpriseLibrary.Data.Caching;
 using Ralvenor.EnterpriseLibrary.Data.Common;
@@ -346,7 +347,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Sql
                 Connection.Open();
             }
 
-            DataAdapter = new SqlDataAdapter(_command);
+            DataAdapter = new SqlDataAdapter((SqlCommand)_command);
             ((SqlDataAdapter)DataAdapter).RowUpdating += dataAdapter_RowUpdating;
             ((SqlDataAdapter)DataAdapter).RowUpdated += dataAdapter_RowUpdated;
 

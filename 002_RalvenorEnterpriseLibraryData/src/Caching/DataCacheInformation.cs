@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+namespace Ralvenor.EnterpriseLibrary.Data.Caching
+{
+    /// <summary>
+    /// Tells a query whether to use the cache and which database objects its result depends on.
+    /// </summary>
+    public class DataCacheInformation
+    {
+        /// <inheritdoc />
+        public DataCacheInformation()
+        {
+        }
+
+        /// <inheritdoc />
+        public DataCacheInformation(params string[] relatedObjectNames)
+        {
+            RelatedObjectNames = relatedObjectNames;
+        }
+
+        /// <inheritdoc />
+        public DataCacheInformation(DataCacheUsage usage, params string[] relatedObjectNames)
+        {
+            Usage = usage;
+            RelatedObjectNames = relatedObjectNames;
+        }
+
+        public DataCacheUsage Usage { get; set; }
+
+        /// <summary>
+        /// Typically the tables and views the query reads; a change to any of them invalidates the
+        /// cached result.
+        /// </summary>
+        public IList<string> RelatedObjectNames { get; set; }
+    }
+}
