@@ -457,8 +457,6 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
             {
                 foreach (var sql in sqlQueries)
                 {
-                    NumberOfPerformedQueries += 1;
-                    NumberOfQueriesFromDatabase += 1;
                     execute(transactionScope, connectionString, sql, detectCommandType, spParameters, command =>
                     {
                         TraceSql(command, true, null);

@@ -122,6 +122,8 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
                 throw new ArgumentNullException();
             }
             _transaction.Rollback();
+            // Marks the rollback so that dispose does not roll back a completed transaction.
+            _wasRolledBack = true;
             OnRolledBack(EventArgs.Empty);
         }
 
@@ -134,14 +136,13 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
 
         private void doDispose()
         {
-            // A transaction that was never committed is rolled back on dispose; the field is
-            // cleared first so a repeated dispose does nothing. After an explicit rollback this
-            // rolls back again.
+            // A transaction that was neither committed nor rolled back is rolled back on dispose;
+            // the field is cleared first so a repeated dispose does nothing.
             if (_transaction != null)
             {
                 var tmpTran = _transaction;
                 _transaction = null;
-                if (!_wasCommitted)
+                if (!_wasCommitted && !_wasRolledBack)
                 {
                     tmpTran.Rollback();
                 }
@@ -163,5 +164,6 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
 
         private readonly IAdoNetQuerier _querier;
         private bool _wasCommitted;
+        private bool _wasRolledBack;
     }
 }

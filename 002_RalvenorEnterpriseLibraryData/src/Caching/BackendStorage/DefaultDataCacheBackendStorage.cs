@@ -26,9 +26,6 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
                 var totalItemsInCacheCount = 0;
                 foreach (var keyValuePair in _dataTableCache)
                     totalItemsInCacheCount += keyValuePair.Value.Count;
-                // Transaction buckets are counted along with items, so buckets of 3 and 1 items
-                // give 6.
-                totalItemsInCacheCount += _dataTableCache.Count;
                 return totalItemsInCacheCount;
             }
         }
@@ -64,12 +61,13 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
                 foreach (var relatedObjectName in relatedObjectNames)
                 {
                     // Matching keys are only collected here, because removing from a Dictionary
-                    // while enumerating its Keys throws.
+                    // while enumerating its Keys throws; an item that matches several names is
+                    // collected once.
                     foreach (var key in innerCache.Keys)
                     {
                         var item = innerCache[key];
                         if (item.RelatedObjectNames != null &&
-                            item.RelatedObjectNames.Contains(relatedObjectName))
+                            item.RelatedObjectNames.Contains(relatedObjectName) && !restultKeyList.Contains(key))
                         {
                             restultKeyList.Add(key);
                             ++invalidateCount;
@@ -170,9 +168,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
             foreach (var transactionKey in removeTransactionIdList)
                 if (_dataTableCache.Remove(transactionKey))
                 {
-                    // Each dropped bucket adds to the count too, matching how
-                    // TotalItemsInCacheCount counts buckets.
-                    ++removeCount;
+                    // A dropped bucket is no item, so it does not add to the count.
                     Trace.WriteLine($"[Cache] Removed old DT cache item with key '{transactionKey}'.");
                 }
                 else
