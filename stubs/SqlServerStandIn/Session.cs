@@ -192,6 +192,8 @@ namespace SqlServerStandIn
                 if (!reader.AtEnd) reader.Byte();
 
                 var scope = new Scope { InProcedure = true };
+                // SET options made inside a procedure or sp_executesql end with it.
+                bool formatOnly = _formatOnly, browseMode = _browseMode;
                 bool failed;
                 if (string.Equals(procedure, "sp_executesql", StringComparison.OrdinalIgnoreCase))
                 {
@@ -202,6 +204,8 @@ namespace SqlServerStandIn
                 {
                     failed = !CallProcedure(procedure, parameters, scope, reply);
                 }
+                _formatOnly = formatOnly;
+                _browseMode = browseMode;
                 reply.ReturnStatus(failed ? -6 : 0);
                 for (int i = 0; i < parameters.Count; i++)
                     if (parameters[i].Output) reply.ReturnValue(i, parameters[i]);

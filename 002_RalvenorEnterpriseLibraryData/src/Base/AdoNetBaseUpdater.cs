@@ -392,6 +392,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
                     // throw, so row errors are collected here after the update.
                     checkHandleRowErrors(DataSet);
 
+                    traceUpdateSql("Updated successfully.", false);
                 }
                 catch (Exception x)
                 {
@@ -434,7 +435,6 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
                         break;
                     }
 
-                    traceUpdateSql("Updated successfully.", false);
                     continue;
                 }
                 break;

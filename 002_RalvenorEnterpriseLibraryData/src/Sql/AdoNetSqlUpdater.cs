@@ -286,10 +286,8 @@ namespace Ralvenor.EnterpriseLibrary.Data.Sql
             DataAdapter.DeleteCommand = delc;
 
 
-            // The adapter now holds the cloned commands, and the builder is disposed so it no
-            // longer regenerates commands for this adapter; CommandBuilder is null from here on.
-            CommandBuilder.Dispose();
-            CommandBuilder = null;
+            // The adapter now holds the cloned commands; the builder is kept, so that a later
+            // Update or a retry clones its commands again.
         }
 
         public override void Open(SmartConnectionString connectionString, string spName, IAdoNetParameterCollection spParameters)
