@@ -165,6 +165,8 @@ namespace SqlServerStandIn
             var indexes = new List<string>();
             Execute(r => indexes.Add(r.GetString(0)), "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = @name COLLATE NOCASE AND sql IS NOT NULL", ("@name", table));
             if (_transaction == null) Execute("PRAGMA foreign_keys=OFF");
+            // Views on the table are left as they are while it is made anew.
+            Execute("PRAGMA legacy_alter_table=ON");
             try
             {
                 Execute("CREATE TABLE [__rebuild] (" + string.Join(", ", items) + ")");
@@ -175,6 +177,7 @@ namespace SqlServerStandIn
             }
             finally
             {
+                Execute("PRAGMA legacy_alter_table=OFF");
                 if (_transaction == null) Execute("PRAGMA foreign_keys=ON");
             }
         }
