@@ -22,8 +22,9 @@ namespace Ralvenor.EnterpriseLibrary.Web
 					return string.Empty;
 				}
 
-				// For example, "C:\site\" and "C:\site" both give "C:\site\Web.config".
-				string filePath = HttpRuntime.AppDomainAppPath.TrimEnd('\\') + "\\Web.config";
+				// For example, "C:\site\" and "C:\site" both give "C:\site\Web.config", with the
+				// platform's own directory separator.
+				string filePath = Path.Combine(HttpRuntime.AppDomainAppPath, "Web.config");
 
 				if (!File.Exists(filePath))
 				{

@@ -127,9 +127,9 @@ namespace Ralvenor.EnterpriseLibrary.Web.Configuration
 					System.Web.HttpContext.Current.Server != null && System.Web.HttpContext.Current.Request != null)
 			{
 				string configurationFilePath = System.Web.HttpContext.Current.Server.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath);
-				// Trimming the trailing backslash first keeps a root path from gaining a doubled
-				// separator, e.g. "C:\site\" becomes "C:\site\Web.config".
-				configurationFilePath = configurationFilePath.TrimEnd('\\') + @"\Web.config";
+				// Path.Combine keeps a root path from gaining a doubled separator, e.g. "C:\site\"
+				// becomes "C:\site\Web.config", with the platform's own directory separator.
+				configurationFilePath = Path.Combine(configurationFilePath, "Web.config");
 
 				if (File.Exists(configurationFilePath))
 					return configurationFilePath;
