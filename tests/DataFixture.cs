@@ -27,7 +27,7 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			string configuration = new DirectoryInfo(binDirectory).Parent.Name;
 			string standIn = Path.GetFullPath(Path.Combine(binDirectory, "..", "..", "..", "..", "stubs", "SqlServerStandIn", "bin", configuration, "net10.0", "SqlServerStandIn.dll"));
 
-			server = Process.Start(new ProcessStartInfo("dotnet", "\"" + standIn + "\" " + port + " \"" + databaseFile + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			server = Process.Start(new ProcessStartInfo("dotnet", "\"" + standIn + "\" " + port + " \"" + databaseFile + "\"") { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
 			for (int attempt = 0; ; attempt++)
 			{
 				try

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Threading;
-using System.Threading.Tasks;
 using Ralvenor.EnterpriseLibrary.Data;
 using Ralvenor.EnterpriseLibrary.Data.Base;
 using Ralvenor.EnterpriseLibrary.Data.Common;
@@ -89,20 +88,24 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 		public void LockGuardHoldsTheLockUntilDisposed()
 		{
 			object lockObject = new object();
-			Task<bool> other;
+			Func<bool> tryEnterElsewhere = () =>
+			{
+				bool entered = false;
+				Thread thread = new Thread(() =>
+				{
+					entered = Monitor.TryEnter(lockObject);
+					if (entered)
+						Monitor.Exit(lockObject);
+				});
+				thread.Start();
+				thread.Join();
+				return entered;
+			};
 			using (new AdoNetLockGuard(lockObject))
 			{
-				other = Task.Run(() => Monitor.TryEnter(lockObject));
-				Assert.False(other.Result);
+				Assert.False(tryEnterElsewhere());
 			}
-			other = Task.Run(() =>
-			{
-				bool entered = Monitor.TryEnter(lockObject);
-				if (entered)
-					Monitor.Exit(lockObject);
-				return entered;
-			});
-			Assert.True(other.Result);
+			Assert.True(tryEnterElsewhere());
 			using (new AdoNetLockGuard(null))
 			{
 			}
