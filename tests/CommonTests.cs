@@ -31,17 +31,20 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 		}
 
 		[Fact]
-		public void ConfigurationFilePathFallsBackToTheApplicationConfig()
+		public void ConfigurationFilePathComesFromTheFirstHandlerThatAnswers()
 		{
 			LogCentralFindConfigurationFilePathEventHandler none = sender => string.Empty;
+			LogCentralFindConfigurationFilePathEventHandler found = sender => "/etc/app/Web.config";
 			LogCentral.FindConfigurationFilePath += none;
+			LogCentral.FindConfigurationFilePath += found;
 			try
 			{
-				Assert.Equal(System.AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, LogCentral.ConfigurationFilePath);
+				Assert.Equal("/etc/app/Web.config", LogCentral.ConfigurationFilePath);
 			}
 			finally
 			{
 				LogCentral.FindConfigurationFilePath -= none;
+				LogCentral.FindConfigurationFilePath -= found;
 			}
 		}
 	}

@@ -88,15 +88,25 @@ namespace SqlServerStandIn
             {
                 if (reset) ResetSession();
                 var reply = new TokenWriter();
-                switch (type)
+                try
                 {
-                    case 0x12: Prelogin(reply); break;
-                    case 0x10: Login(payload, reply); break;
-                    case 0x01: Batch(payload, reply); break;
-                    case 0x03: Rpc(payload, reply); break;
-                    case 0x0E: TransactionRequest(payload, reply); break;
-                    case 0x06: reply.Done(0xFD, 0x20, 0, 0); break;
-                    default: throw new NotSupportedException($"TDS message type 0x{type:X2}");
+                    switch (type)
+                    {
+                        case 0x12: Prelogin(reply); break;
+                        case 0x10: Login(payload, reply); break;
+                        case 0x01: Batch(payload, reply); break;
+                        case 0x03: Rpc(payload, reply); break;
+                        case 0x0E: TransactionRequest(payload, reply); break;
+                        case 0x06: reply.Done(0xFD, 0x20, 0, 0); break;
+                        default: throw new NotSupportedException($"TDS message type 0x{type:X2} is not supported by the stand-in.");
+                    }
+                }
+                catch (Exception x) when (!(x is System.IO.IOException))
+                {
+                    // What the stand-in cannot answer reaches the client as an error.
+                    reply = new TokenWriter();
+                    reply.Error(50000, 16, x.Message);
+                    reply.Done(0xFD, DoneError, 0, 0);
                 }
                 _tds.Send(reply.ToArray());
             }
