@@ -56,9 +56,10 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			}
 			Assert.Equal(new[] { "edited", "first", "second" }, Names(querier, table));
 
+			querier.ExecuteNonQuery("CREATE PROCEDURE Get" + table + " @id INT AS SELECT * FROM " + table + " WHERE Id > @id");
 			using (IAdoNetUpdater updater = querier.CreateUpdater())
 			{
-				updater.Open("SELECT * FROM " + table + " WHERE Id > @id", querier.CreateParameterCollection(new SqlParameter("@id", 1)));
+				updater.Open("Get" + table, querier.CreateParameterCollection(new SqlParameter("@id", 1)));
 				updater.UpdateBatchSize = 10;
 				foreach (DataRow row in updater.Rows.Cast<DataRow>().ToList())
 					row.Delete();
