@@ -34,7 +34,7 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			return table;
 		}
 
-		private static string[] Names(DataTable table)
+		internal static string[] Names(DataTable table)
 		{
 			return table.Rows.Cast<DataRow>().Select(r => (string)r["Name"]).ToArray();
 		}
@@ -43,7 +43,6 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 		public void SettingsGiveConnectionStringTimeoutAndTracing()
 		{
 			AdoNetSqlQuerier querier = fixture.CreateQuerier();
-			List<string> lines = new List<string>();
 			TextWriterTraceListener listener = new TextWriterTraceListener(new System.IO.StringWriter());
 			Trace.Listeners.Add(listener);
 			try

@@ -24,7 +24,7 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 
 		private static string[] Names(AdoNetSqlQuerier querier, string table)
 		{
-			return querier.ExecuteTable("SELECT Name FROM " + table + " ORDER BY Id").Rows.Cast<DataRow>().Select(r => (string)r[0]).ToArray();
+			return DataQuerierTests.Names(querier.ExecuteTable("SELECT Name FROM " + table + " ORDER BY Id"));
 		}
 
 		[Fact]

@@ -60,10 +60,7 @@ namespace SqlServerStandIn
             _db.Open();
             Execute("PRAGMA journal_mode=WAL; PRAGMA foreign_keys=ON; " +
                     "CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY COLLATE NOCASE, parameters TEXT, body TEXT)");
-            _db.CreateFunction("getdate", () => DateTime.Now.ToString(Values.DateFormat, CultureInfo.InvariantCulture), false);
             _db.CreateFunction("db_name", () => _databaseName);
-            _db.CreateFunction("user_name", () => "dbo");
-            _db.CreateFunction("user_name", (object id) => "dbo");
             _db.CreateFunction("scope_identity", () => _currentScope?.ScopeIdentity, false);
             _db.CreateFunction("columnproperty", (long id, string column, string property) => ColumnProperty(id, column, property), false);
         }

@@ -329,7 +329,14 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
                 }
                 catch (Exception x)
                 {
-                    TraceSqlError(command == null ? (IDbCommand) new TCommand {CommandText = sql} : command, x);
+                    if (command == null)
+                    {
+                        TraceSqlError(sql, x);
+                    }
+                    else
+                    {
+                        TraceSqlError(command, x);
+                    }
 
                     var args = new QueryErrorOccurredEventArgs(x, ++tryCounter);
                     NotifyQueryErrorOccured(args);
