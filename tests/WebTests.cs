@@ -165,5 +165,31 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 
 			Assert.Equal(System.AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, LogCentral.ConfigurationFilePath);
 		}
+
+		private class CountingValue
+		{
+			public int Count;
+			public override string ToString() { Count++; return "counted"; }
+		}
+
+		[Fact]
+		public void SettingsBuiltAgainAddTheWebEnvironmentOnce()
+		{
+			LibraryConfiguration.Current.Initialize();
+			settings.Initialize();
+			CountingValue value = new CountingValue();
+			HttpContext.Current = CreateContext();
+			HttpContext.Current.Session["counter"] = value;
+			try
+			{
+				LogCentral.Current.Write(LogType.Fatal, "out of memory");
+			}
+			finally
+			{
+				HttpContext.Current = null;
+			}
+
+			Assert.Equal(1, value.Count);
+		}
 	}
 }

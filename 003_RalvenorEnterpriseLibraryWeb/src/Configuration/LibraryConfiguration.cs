@@ -74,7 +74,7 @@ namespace Ralvenor.EnterpriseLibrary.Web.Configuration
 
 		/// <summary>
 		/// Each construction rebuilds the shared static property collection and runs Initialize
-		/// again, so every call to Current adds one more pair of logging handlers.
+		/// again, which keeps the one pair of logging handlers.
 		/// </summary>
 		public LibraryConfiguration()
 		{
@@ -97,7 +97,10 @@ namespace Ralvenor.EnterpriseLibrary.Web.Configuration
 		/// </summary>
 		public void Initialize()
 		{
+			// Removing each handler first keeps it added once however often this runs.
+			LogCentral.FindConfigurationFilePath -= new LogCentralFindConfigurationFilePathEventHandler(LogCentral_FindConfigurationFilePath);
 			LogCentral.FindConfigurationFilePath += new LogCentralFindConfigurationFilePathEventHandler(LogCentral_FindConfigurationFilePath);
+			((Logger)LogCentral.Current).RequestMoreInformation -= new LogCentralRequestMoreInformationEventHandler(LogCentral_RequestMoreInformationHttp);
 			((Logger)LogCentral.Current).RequestMoreInformation += new LogCentralRequestMoreInformationEventHandler(LogCentral_RequestMoreInformationHttp);
 
 			// Turns off the assert dialog on every default trace listener, since a failed
