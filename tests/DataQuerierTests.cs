@@ -117,7 +117,7 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			querier.ExecuteNonQueryBatch(new[]
 			{
 				"INSERT INTO " + table + " (Name, Active) VALUES ('c', 0)",
-				"UPDATE " + table + " SET Name = Name || '!' WHERE Name = 'c'",
+				"UPDATE " + table + " SET Name = CONCAT(Name, '!') WHERE Name = 'c'",
 				"DELETE FROM " + table + " WHERE Name = 'b'"
 			});
 

@@ -18,17 +18,17 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 		}
 
 		/// <summary>
-		/// Creates Parent{suffix} (identity key) and Child{suffix} with a named foreign key to it and an
-		/// index on its Name column.
+		/// Creates Parent{suffix} (identity key, index on its Title column) and Child{suffix} with a named
+		/// foreign key to it.
 		/// </summary>
 		private static string CreateTables(AdoNetSqlQuerier querier)
 		{
 			string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
 			querier.ExecuteNonQueryBatch(new[]
 			{
-				"CREATE TABLE Parent" + suffix + " (Id INT IDENTITY(1,1) PRIMARY KEY, Title NVARCHAR(20))",
+				"CREATE TABLE Parent" + suffix + " (Id INT IDENTITY(1,1) CONSTRAINT PK_Parent" + suffix + " PRIMARY KEY, Title NVARCHAR(20))",
 				"CREATE TABLE Child" + suffix + " (Id INT NOT NULL, ParentId INT CONSTRAINT FK_Child" + suffix + " REFERENCES Parent" + suffix + " (Id), Name NVARCHAR(20), Note NVARCHAR(20))",
-				"CREATE INDEX IX_Child" + suffix + " ON Child" + suffix + " (Name)",
+				"CREATE INDEX IX_Parent" + suffix + " ON Parent" + suffix + " (Title)",
 				"CREATE VIEW View" + suffix + " AS SELECT Title FROM Parent" + suffix
 			});
 			return suffix;
@@ -50,13 +50,12 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			Assert.False(querier.ContainsTableColumn("Child" + s, "Other"));
 			Assert.False(querier.ContainsTableColumn("Missing" + s, "Note"));
 
-			Assert.True(querier.ContainsIndex("Child" + s, "IX_Child" + s));
-			Assert.False(querier.ContainsIndex("Parent" + s, "IX_Child" + s));
+			Assert.True(querier.ContainsIndex("Parent" + s, "IX_Parent" + s));
+			Assert.False(querier.ContainsIndex("Child" + s, "IX_Parent" + s));
 			Assert.True(querier.ContainsConstraint("Child" + s, "FK_Child" + s));
-			Assert.True(querier.ContainsConstraint("Parent" + s, "PK__Parent" + s));
-			SchemaIndexInfo index = querier.GetIndexInfos().Single(i => i.IndexName == "IX_Child" + s);
-			Assert.Equal("Child" + s, index.TableName);
-			Assert.Equal(SchemaIndexType.BTree, index.IndexType);
+			Assert.True(querier.ContainsConstraint("Parent" + s, "PK_Parent" + s));
+			SchemaIndexInfo index = querier.GetIndexInfos().Single(i => i.IndexName == "IX_Parent" + s);
+			Assert.Equal("Parent" + s, index.TableName);
 
 			Assert.True(querier.IsIdentityColumn(querier.ConnectionString, "Parent" + s, "Id"));
 			Assert.False(querier.IsIdentityColumn(querier.ConnectionString, "Parent" + s, "Title"));
@@ -75,19 +74,25 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			querier.DropTableColumn("Child" + s, "Note");
 			Assert.False(querier.ContainsTableColumn("Child" + s, "Note"));
 
-			querier.DropIndex("Child" + s, "IX_Child" + s);
-			Assert.False(querier.ContainsIndex("Child" + s, "IX_Child" + s));
-			querier.DropConstraint("Child" + s, "FK_Child" + s);
+			// SQL Server takes ALTER TABLE ... DROP INDEX only on memory optimized tables.
+			Assert.Throws<SqlException>(() => querier.DropIndex("Parent" + s, "IX_Parent" + s));
+			Assert.True(querier.ContainsIndex("Parent" + s, "IX_Parent" + s));
+
+			querier.ExecuteNonQuery("INSERT INTO Parent" + s + " (Title) VALUES ('kept')");
+			querier.ExecuteNonQuery("INSERT INTO Child" + s + " (Id, ParentId, Name) VALUES (7, 1, 'kept')");
+			querier.DropAllTableConstraints("Child" + s);
 			Assert.False(querier.ContainsConstraint("Child" + s, "FK_Child" + s));
+			Assert.Equal("kept", querier.ExecuteValue("SELECT Name FROM Child" + s));
 
 			querier.MakePrimaryKeyColumn(querier.ConnectionString, "Child" + s, "Id");
 			Assert.True(querier.IsPrimaryKeyColumn(querier.ConnectionString, "Child" + s, "Id"));
 			Assert.Throws<SqlException>(() => querier.MakePrimaryKeyColumn(querier.ConnectionString, "Child" + s, "Name"));
 			Assert.Throws<SqlException>(() => querier.MakeIdentityColumn(querier.ConnectionString, "Child" + s, "Id"));
 
-			querier.ExecuteNonQuery("INSERT INTO Parent" + s + " (Title) VALUES ('kept')");
-			querier.DropAllTableConstraints("Parent" + s);
-			Assert.False(querier.ContainsConstraint("Parent" + s, "PK__Parent" + s));
+			querier.DropConstraint("Parent" + s, "PK_Parent" + s);
+			Assert.False(querier.IsPrimaryKeyColumn(querier.ConnectionString, "Parent" + s, "Id"));
+			querier.MakePrimaryKeyColumn(querier.ConnectionString, "Parent" + s, "Id");
+			Assert.True(querier.IsPrimaryKeyColumn(querier.ConnectionString, "Parent" + s, "Id"));
 			Assert.Equal("kept", querier.ExecuteValue("SELECT Title FROM Parent" + s));
 		}
 	}

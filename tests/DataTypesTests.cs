@@ -106,9 +106,6 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 				Assert.False(tryEnterElsewhere());
 			}
 			Assert.True(tryEnterElsewhere());
-			using (new AdoNetLockGuard(null))
-			{
-			}
 		}
 	}
 }

@@ -52,23 +52,21 @@ namespace SqlServerStandIn
                 items.Add(item);
                 Rebuild(table, items);
             }
-            else if ((match = Regex.Match(statement, @"^ALTER\s+TABLE\s+" + Name + @"\s+DROP\s+(CONSTRAINT|INDEX)\s+" + Name + @"\s*$", Options)).Success)
+            else if (Regex.IsMatch(statement, @"^ALTER\s+TABLE\s+" + Name + @"\s+DROP\s+INDEX\b", Options))
             {
-                string table = TSql.Unquote(match.Groups[1].Value), name = TSql.Unquote(match.Groups[3].Value);
+                // SQL Server takes ALTER TABLE ... DROP INDEX only on memory optimized tables, and
+                // this stand-in has only ordinary ones.
+                throw new SqlServerError(10794, "The operation 'ALTER TABLE DROP INDEX' is supported only with memory optimized tables.");
+            }
+            else if ((match = Regex.Match(statement, @"^ALTER\s+TABLE\s+" + Name + @"\s+DROP\s+CONSTRAINT\s+" + Name + @"\s*$", Options)).Success)
+            {
+                string table = TSql.Unquote(match.Groups[1].Value), name = TSql.Unquote(match.Groups[2].Value);
                 var items = StoredItems(table);
                 int index = items.FindIndex(i => Regex.IsMatch(i, @"^CONSTRAINT\s+" + Regex.Escape(TSql.Quote(name)) + @"\s", Options));
-                bool dropIndex = match.Groups[2].Value.Equals("INDEX", StringComparison.OrdinalIgnoreCase);
-                if (index >= 0 && (!dropIndex || Regex.IsMatch(items[index], @"^\S+\s+\S+\s+(PRIMARY|UNIQUE)", Options)))
-                {
-                    items.RemoveAt(index);
-                    Rebuild(table, items);
-                }
-                else if (dropIndex && PlainIndexes(table).Any(i => i.name.Equals(name, StringComparison.OrdinalIgnoreCase)))
-                    Execute("DROP INDEX " + TSql.Quote(name));
-                else if (dropIndex)
-                    throw new SqlServerError(3701, $"Cannot drop the index '{table}.{name}', because it does not exist or you do not have permission.");
-                else
+                if (index < 0)
                     throw new SqlServerError(3728, $"'{name}' is not a constraint.");
+                items.RemoveAt(index);
+                Rebuild(table, items);
             }
             else if ((match = Regex.Match(statement, @"^ALTER\s+TABLE\s+" + Name + @"\s+ADD\s+(?!COLUMN\b)(.*)$", Options)).Success)
             {
@@ -190,9 +188,10 @@ namespace SqlServerStandIn
             return type;
         }
 
+        /// <summary>The NOT NULL columns of a table; SQL Server makes every IDENTITY column NOT NULL.</summary>
         private HashSet<string> NotNullColumns(string table)
         {
-            var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var columns = IdentityColumns(table);
             Execute(r => { if (r.GetInt64(1) != 0) columns.Add(r.GetString(0)); }, "SELECT name, \"notnull\" FROM pragma_table_info(@name)", ("@name", table));
             return columns;
         }
