@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Ralvenor.EnterpriseLibrary.Tests
 {
-		public class WebTests
+	public class WebTests
 	{
 		// Read before any test starts HttpRuntime (see WebTestsLast).
 		private static readonly LibraryConfiguration settings = LibraryConfiguration.Current;

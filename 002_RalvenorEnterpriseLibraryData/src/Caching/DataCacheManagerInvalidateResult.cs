@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Ralvenor.EnterpriseLibrary.Data.Caching
 {
     /// <summary>
-    /// The outcome of an invalidation: the listeners to tell, called by CheckCallNotifications
-    /// outside the cache manager's lock.
+    ///     The outcome of an invalidation: the listeners to tell, called by CheckCallNotifications
+    ///     outside the cache manager's lock.
     /// </summary>
     public class DataCacheManagerInvalidateResult
     {
@@ -12,7 +12,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
         private readonly IDataCacheManagerNotification[] _notifications;
         private readonly IList<string> _relatedObjectNames;
 
-        /// <inheritdoc />
+        /// <summary>
+        ///     Creates a new instance.
+        /// </summary>
         public DataCacheManagerInvalidateResult(int transactionHash, IDataCacheManagerNotification[] notifications,
             IList<string> relatedObjectNames)
         {
@@ -22,7 +24,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
         }
 
         /// <summary>
-        /// Calls OnInvalidatedData on each listener, if any.
+        ///     Calls OnInvalidatedData on each listener, if any.
         /// </summary>
         public void CheckCallNotifications()
         {

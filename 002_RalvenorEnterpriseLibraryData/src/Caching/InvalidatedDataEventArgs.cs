@@ -4,11 +4,13 @@ using System.Collections.Generic;
 namespace Ralvenor.EnterpriseLibrary.Data.Caching
 {
     /// <summary>
-    /// Tells a listener which cached data was invalidated; null related names mean all data.
+    ///     Tells a listener which cached data was invalidated; null related names mean all data.
     /// </summary>
     public class InvalidatedDataEventArgs : EventArgs
     {
-        /// <inheritdoc />
+        /// <summary>
+        ///     Creates a new instance.
+        /// </summary>
         public InvalidatedDataEventArgs(int transactionHash, IList<string> relatedObjectNames)
         {
             TransactionHash = transactionHash;
