@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading;
+using System.Threading.Tasks;
 using Ralvenor.EnterpriseLibrary.Data.Caching;
+using Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage;
 using Ralvenor.EnterpriseLibrary.Data.Sql;
 using Xunit;
 
@@ -22,8 +24,9 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 		{
 			public readonly List<IList<string>> Invalidated = new List<IList<string>>();
 			public int Scavenged;
+			public Action Scavenging;
 			public void OnInvalidatedData(object sender, InvalidatedDataEventArgs args) { Invalidated.Add(args.RelatedObjectNames); }
-			public void OnScavenged(object sender, EventArgs args) { Scavenged++; }
+			public void OnScavenged(object sender, EventArgs args) { Scavenged++; Scavenging?.Invoke(); }
 		}
 
 		private static DataCacheManager CreateManager(DataCacheManagerConfiguration configuration, Notification notification)
@@ -66,7 +69,30 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 				Assert.Equal(2, querier.GetStatisticInformation().NumberOfQueriesFromCache);
 				querier.InvalidateData();
 				Assert.Equal(0, manager.StatusInformation.ItemsInCacheCount);
+
+				// Two texts with the same string hash are cached apart; the querier keys a query
+				// by its text and its window of rows, "|0|0" for all of them.
+				Dictionary<int, int> seen = new Dictionary<int, int>();
+				int one = 0, other = 0;
+				for (int n = 0; other == 0; n++)
+				{
+					int hash = ("SELECT " + n + "|0|0").GetHashCode();
+					if (seen.TryGetValue(hash, out one))
+						other = n;
+					else
+						seen[hash] = n;
+				}
+				Assert.Equal(one, querier.ExecuteValue("SELECT " + one, cached));
+				Assert.Equal(other, querier.ExecuteValue("SELECT " + other, cached));
 			}
+		}
+
+		[Fact]
+		public void LongKeysKeepBothHalves()
+		{
+			long key = DataCacheBackendStorageBase.MakeLong(1, -1);
+			Assert.Equal(1, DataCacheBackendStorageBase.GetUpper(key));
+			Assert.Equal(-1, DataCacheBackendStorageBase.GetLower(key));
 		}
 
 		[Fact]
@@ -111,6 +137,24 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 				Assert.Equal(0, status.ItemsInCacheCount);
 				Assert.Equal(1, status.RemoveCount);
 			}
+		}
+
+		[Fact]
+		public void StopScavengeLetsARunningListenerCallBack()
+		{
+			ManualResetEvent entered = new ManualResetEvent(false), stopping = new ManualResetEvent(false);
+			DataCacheManager manager = null;
+			Notification notification = new Notification();
+			notification.Scavenging = () => { entered.Set(); stopping.WaitOne(); _ = manager.StatusInformation; };
+			manager = CreateManager(new DataCacheManagerConfiguration { BackgroundScavengerIntervalSeconds = 1 }, notification);
+
+			manager.StartScavenge();
+			Assert.True(entered.WaitOne(5000));
+			Task stop = Task.Run(() => manager.StopScavenge());
+			Thread.Sleep(300);
+			stopping.Set();
+			Assert.True(stop.Wait(5000));
+			manager.Dispose();
 		}
 	}
 }

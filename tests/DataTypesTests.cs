@@ -53,6 +53,9 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			Assert.True(first.CompareTo(other) < 0);
 			Assert.Equal(0, first.CompareTo((object)same));
 			Assert.Equal(first.GetHashCode(), same.GetHashCode());
+			Assert.False(first.Equals(null));
+			Assert.False(first.Equals((object)"Data Source=a"));
+			Assert.True(first.CompareTo(null) > 0);
 			Assert.True(SmartConnectionString.IsNullOrEmpty(null));
 			Assert.True(SmartConnectionString.IsNullOrEmpty(new SmartConnectionString("")));
 

@@ -28,11 +28,11 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		{
 			// Reflects on the enum's declared field named by value.ToString(); a value that
 			// matches no single named member (a combined flags value or an undefined number) finds
-			// no field, so GetCustomAttributes is called on null.
+			// no field and has no hint.
 			var attributes =
-			    (EnumModeHintAttribute[])value.GetType().GetField(value.ToString()).
+			    (EnumModeHintAttribute[])value.GetType().GetField(value.ToString())?.
 			                                   GetCustomAttributes(typeof(EnumModeHintAttribute), false);
-			if (attributes.Length == 0)
+			if (attributes == null || attributes.Length == 0)
 			{
 				return null;
 			}

@@ -94,9 +94,8 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		/// <param name="other">A <see cref="SmartConnectionString"/>.</param>
 		public SmartConnectionString (SmartConnectionString other)
 		{
-			// An empty source leaves both fields null, so the provider name is dropped even when
-			// the source has one.
-			if (!IsNullOrEmpty(other))
+			// A null source leaves both fields null; an empty one keeps its provider name.
+			if (other != null)
 			{
 				_connectionString = other._connectionString;
 				_providerName = other._providerName;
@@ -214,15 +213,14 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		/// </returns>
 		public override int GetHashCode ()
 		{
-			// An empty string falls back to the reference hash, yet Equals treats two empty
-			// instances as equal, so equal empty instances can hash differently.
+			// An empty string hashes to zero, as Equals treats two empty instances as equal.
 			if (!String.IsNullOrEmpty(_connectionString))
 			{
 				return _connectionString.GetHashCode();
 			}
 			else
 			{
-				return base.GetHashCode();
+				return 0;
 			}
 		}
 
@@ -244,7 +242,11 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		public int CompareTo (SmartConnectionString other)
 		{
 			// Ordering and equality use the connection string alone, compared ordinally and
-			// case-sensitively; the provider name is ignored, and a null argument throws.
+			// case-sensitively; the provider name is ignored, and a null argument sorts first.
+			if (ReferenceEquals(other, null))
+			{
+				return 1;
+			}
 			return String.Compare(_connectionString, other._connectionString, StringComparison.Ordinal);
 		}
 
@@ -257,7 +259,7 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		/// </summary>
 		/// <param name="other">The <see cref="T:System.Object"/> to compare with the current <see cref="T:System.Object"/>.</param>
 		/// <returns>true if the specified <see cref="T:System.Object"/> is equal to the current <see cref="T:System.Object"/>; otherwise, false.</returns>
-		/// <exception cref="T:System.NullReferenceException">The <paramref name="other"/> parameter is null.</exception><filterpriority>2</filterpriority>
+		/// <filterpriority>2</filterpriority>
 		public bool Equals (SmartConnectionString other)
 		{
 			// Equal only when CompareTo returns zero, so two instances that differ only in
@@ -270,11 +272,11 @@ namespace Ralvenor.EnterpriseLibrary.Data
 		/// </summary>
 		/// <param name="obj">The <see cref="T:System.Object"/> to compare with the current <see cref="T:System.Object"/>.</param>
 		/// <returns>true if the specified <see cref="T:System.Object"/> is equal to the current <see cref="T:System.Object"/>; otherwise, false.</returns>
-		/// <exception cref="T:System.NullReferenceException">The <paramref name="obj"/> parameter is null.</exception><filterpriority>2</filterpriority>
+		/// <filterpriority>2</filterpriority>
 		public override bool Equals (object obj)
 		{
-			// A non-SmartConnectionString argument becomes null here and reaches CompareTo, which
-			// dereferences it.
+			// A non-SmartConnectionString argument becomes null here, which CompareTo sorts first,
+			// so it is not equal.
 			return Equals(obj as SmartConnectionString);
 		}
 

@@ -19,7 +19,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
         /// <inheritdoc />
         ~AdoNetBaseTransactionScope()
         {
-            doDispose();
+            doDispose(false);
         }
 
         /// <inheritdoc />
@@ -130,12 +130,19 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
         /// <inheritdoc />
         public void Dispose()
         {
-            doDispose();
+            doDispose(true);
             GC.SuppressFinalize(this);
         }
 
-        private void doDispose()
+        private void doDispose(bool disposing)
         {
+            // The finalizer leaves the transaction and the connection alone, as they may be
+            // finalized already; the server rolls back what the lost connection left open.
+            if (!disposing)
+            {
+                return;
+            }
+
             // A transaction that was neither committed nor rolled back is rolled back on dispose;
             // the field is cleared first so a repeated dispose does nothing.
             if (_transaction != null)

@@ -42,7 +42,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
         /// <inheritdoc />
         ~AdoNetBaseUpdater()
         {
-            doDispose();
+            doDispose(false);
         }
 
         /// <inheritdoc />
@@ -600,15 +600,20 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
             // Finalization is suppressed before disposing, so the finalizer does not repeat the
             // cleanup.
             GC.SuppressFinalize(this);
-            doDispose();
+            doDispose(true);
         }
 
         /// <summary>
         /// Shared by Dispose and the finalizer; every field is set to null, so a second call does
-        /// nothing.
+        /// nothing. The finalizer touches none of them: they may be finalized already, and only
+        /// the thread that took the lock guard may release it.
         /// </summary>
-        private void doDispose()
+        private void doDispose(bool disposing)
         {
+            if (!disposing)
+            {
+                return;
+            }
             if (DataSet != null)
             {
                 DataSet.Dispose();

@@ -202,7 +202,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
             {
                 Trace.WriteLine("[Cache] Constructing asynchronous cache back-end.");
                 // The interval is in seconds and the timer wants milliseconds, so 60 becomes
-                // 60000. The first run comes after one full interval, not at once.
+                // 60000. The first run comes after one full interval, not at once. A timer from an
+                // earlier start is disposed, so only the new one fires.
+                _backgroundScavengerTimer?.Dispose();
                 _backgroundScavengerTimer = new Timer(doScavenge, null,
                     _configuration.BackgroundScavengerIntervalSeconds*1000,
                     _configuration.BackgroundScavengerIntervalSeconds*1000);
@@ -224,18 +226,18 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
             {
                 if (_backgroundScavengerTimer != null)
                 {
-                    // Waits while holding _thisLock, polling every 100 ms until a running scavenge
-                    // clears its flag.
+                    // Polls every 100 ms until a running scavenge clears its flag; Monitor.Wait lets
+                    // go of _thisLock meanwhile, so the scavenge and its listeners can take it.
                     while (IsScavengeRunning)
                     {
                         // wait for scavenge to finish.
-                        Thread.Sleep(100);
+                        Monitor.Wait(_thisLock, 100);
                     }
                     // The field is cleared before Dispose, so no other code sees a timer that is
-                    // being disposed.
+                    // being disposed; a StopScavenge that ran during the wait may have cleared it.
                     var timerToDispose = _backgroundScavengerTimer;
                     _backgroundScavengerTimer = null;
-                    timerToDispose.Dispose();
+                    timerToDispose?.Dispose();
                 }
             }
         }
@@ -357,9 +359,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
             {
                 lock (_thisLock)
                 {
-                    // The key is the SQL text's string hash, so the same text in the same
-                    // transaction always finds the same slot.
-                    var calculatedKey = sql.GetHashCode();
+                    // The key is the SQL text itself, so the same text in the same transaction
+                    // always finds the same slot, and no other text shares it.
+                    var calculatedKey = sql;
                     DataItemHolder<object> dataItemHolder;
                     if (_storage.GetDataTable(transactionHash, calculatedKey, out dataItemHolder))
                     {
@@ -396,7 +398,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
                 {
                     // The same SQL in the same transaction replaces the earlier entry, yet
                     // _addCount still grows by one.
-                    var calculatedKey = sql.GetHashCode();
+                    var calculatedKey = sql;
                     var dataItemHolder = new DataItemHolder<object>(data, transactionHash, relatedObjectNames);
                     _storage.SetDataTable(transactionHash, calculatedKey, dataItemHolder);
                     ++_addCount;

@@ -25,17 +25,17 @@ namespace Ralvenor.EnterpriseLibrary.Data.Common {
 
     ~AdoNetLockGuard() {
       lock( this._myLock ) {
-        this.doDispose();
+        this.doDispose(false);
       }
     }
 
-    private void doDispose() {
+    private void doDispose(bool disposing) {
       lock( this._myLock ) {
         var lockObj = this._thisLock;
         // Clearing the field before exiting makes a repeated call a no-op, so the monitor is
-        // exited only once.
+        // exited only once, and never by the finalizer thread, which does not own it.
         this._thisLock = null;
-        if( lockObj != null ) {
+        if( lockObj != null && disposing ) {
           Monitor.Exit(lockObj);
         }
       }
@@ -44,7 +44,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Common {
     public void Dispose() {
       lock( this._myLock ) {
         GC.SuppressFinalize( this );
-        this.doDispose();
+        this.doDispose(true);
       }
     }
   }

@@ -35,12 +35,12 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
         /// <summary>
         ///     Returns data from the Cache, using the transactionHash and the key.
         /// </summary>
-        public abstract bool GetDataTable(int transactionHash, int key, out DataItemHolder<object> result);
+        public abstract bool GetDataTable(int transactionHash, string key, out DataItemHolder<object> result);
 
         /// <summary>
         ///     Inserts data into the cache, using the transactionHash and the key.
         /// </summary>
-        public abstract void SetDataTable(int transactionHash, int key, DataItemHolder<object> dataItemHolder);
+        public abstract void SetDataTable(int transactionHash, string key, DataItemHolder<object> dataItemHolder);
 
         /// <summary>
         ///     Cleans up all old entries from the cache, using the given clean-up intervals.
@@ -75,8 +75,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
         /// <returns>The Int64 made from two Int32.</returns>
         public static long MakeLong(int upper, int lower)
         {
-            // Example: upper 1 and lower 2 give 4294967298, which is 0x100000002.
-            return ((long) upper << 32) + lower;
+            // Example: upper 1 and lower 2 give 4294967298, which is 0x100000002. The lower half
+            // is taken unsigned, so a negative one leaves the upper half as it is.
+            return ((long) upper << 32) | (uint) lower;
         }
     }
 }

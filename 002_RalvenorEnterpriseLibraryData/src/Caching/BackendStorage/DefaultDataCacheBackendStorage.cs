@@ -10,11 +10,11 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
     public class DefaultDataCacheBackendStorage : DataCacheBackendStorageBase
     {
         /// <summary>
-        /// Outer key is the transaction hash; inner key is the SQL hash.
+        /// Outer key is the transaction hash; inner key is the SQL text.
         /// </summary>
-        readonly Dictionary<int, Dictionary<int, DataItemHolder<object>>>
+        readonly Dictionary<int, Dictionary<string, DataItemHolder<object>>>
             _dataTableCache
-                = new Dictionary<int, Dictionary<int, DataItemHolder<object>>>();
+                = new Dictionary<int, Dictionary<string, DataItemHolder<object>>>();
 
         /// <summary>
         ///     Gets a count of total items in the cache back-end storage.
@@ -52,9 +52,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
         public override int InvalidateData(int transactionHash, IList<string> relatedObjectNames)
         {
             var invalidateCount = 0;
-            var restultKeyList = new List<int>();
+            var restultKeyList = new List<string>();
 
-            Dictionary<int, DataItemHolder<object>> innerCache;
+            Dictionary<string, DataItemHolder<object>> innerCache;
             // An unknown transaction removes nothing and returns 0.
             if (_dataTableCache.TryGetValue(transactionHash, out innerCache) && innerCache != null)
             {
@@ -94,9 +94,9 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
         /// <summary>
         ///     Returns data from the Cache, using the transactionHash and the key.
         /// </summary>
-        public override bool GetDataTable(int transactionHash, int key, out DataItemHolder<object> result)
+        public override bool GetDataTable(int transactionHash, string key, out DataItemHolder<object> result)
         {
-            Dictionary<int, DataItemHolder<object>> cache;
+            Dictionary<string, DataItemHolder<object>> cache;
             if (_dataTableCache.TryGetValue(transactionHash, out cache) && cache != null)
             {
                 DataItemHolder<object> data;
@@ -115,12 +115,12 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
         /// <summary>
         ///     Inserts data into the cache, using the transactionHash and the key.
         /// </summary>
-        public override void SetDataTable(int transactionHash, int key, DataItemHolder<object> dataItemHolder)
+        public override void SetDataTable(int transactionHash, string key, DataItemHolder<object> dataItemHolder)
         {
-            Dictionary<int, DataItemHolder<object>> cache;
+            Dictionary<string, DataItemHolder<object>> cache;
             if (!_dataTableCache.TryGetValue(transactionHash, out cache) || cache == null)
             {
-                cache = new Dictionary<int, DataItemHolder<object>>();
+                cache = new Dictionary<string, DataItemHolder<object>>();
                 _dataTableCache[transactionHash] = cache;
             }
 
@@ -139,7 +139,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching.BackendStorage
             // change while being enumerated.
             foreach (var transactionKey in _dataTableCache.Keys)
             {
-                var removeKeyList = new List<int>();
+                var removeKeyList = new List<string>();
                 var cache = _dataTableCache[transactionKey];
                 foreach (var key in cache.Keys)
                 {
