@@ -88,8 +88,8 @@ namespace Ralvenor.EnterpriseLibrary.Web
 						{
 							string viewStateUserKey = page.ViewStateUserKey;
 
-							// When the page sets no ViewStateUserKey, the default "__VIEWSTATE"
-							// form field is read.
+							// When the page sets no ViewStateUserKey, "__VIEWSTATE" is logged as the
+							// key; the value is always read from the "__VIEWSTATE" form field.
 							if (viewStateUserKey == null || viewStateUserKey.Length <= 0)
 							{
 								viewStateUserKey = "__VIEWSTATE";
@@ -98,7 +98,7 @@ namespace Ralvenor.EnterpriseLibrary.Web
 							// The length is taken before truncation, so the log reports the full
 							// size even when the value is cut.
 							int valueLength = 0;
-							string viewStateValue = request[viewStateUserKey];
+							string viewStateValue = request["__VIEWSTATE"];
 
 							if (viewStateValue != null)
 							{
