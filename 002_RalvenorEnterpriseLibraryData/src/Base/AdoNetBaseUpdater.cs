@@ -614,6 +614,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
             {
                 return;
             }
+
             if (DataSet != null)
             {
                 DataSet.Dispose();

@@ -361,9 +361,8 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
                 {
                     // The key is the SQL text itself, so the same text in the same transaction
                     // always finds the same slot, and no other text shares it.
-                    var calculatedKey = sql;
                     DataItemHolder<object> dataItemHolder;
-                    if (_storage.GetDataTable(transactionHash, calculatedKey, out dataItemHolder))
+                    if (_storage.GetDataTable(transactionHash, sql, out dataItemHolder))
                     {
                         var cloningDataTable = (T) dataItemHolder.Item;
                         // With copying on, the caller gets an independent table and cannot change
@@ -398,9 +397,8 @@ namespace Ralvenor.EnterpriseLibrary.Data.Caching
                 {
                     // The same SQL in the same transaction replaces the earlier entry, yet
                     // _addCount still grows by one.
-                    var calculatedKey = sql;
                     var dataItemHolder = new DataItemHolder<object>(data, transactionHash, relatedObjectNames);
-                    _storage.SetDataTable(transactionHash, calculatedKey, dataItemHolder);
+                    _storage.SetDataTable(transactionHash, sql, dataItemHolder);
                     ++_addCount;
                 } // lock
             }
