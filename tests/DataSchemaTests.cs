@@ -74,13 +74,14 @@ namespace Ralvenor.EnterpriseLibrary.Tests
 			querier.DropTableColumn("Child" + s, "Note");
 			Assert.False(querier.ContainsTableColumn("Child" + s, "Note"));
 
-			// SQL Server takes ALTER TABLE ... DROP INDEX only on memory optimized tables.
-			Assert.Throws<SqlException>(() => querier.DropIndex("Parent" + s, "IX_Parent" + s));
-			Assert.True(querier.ContainsIndex("Parent" + s, "IX_Parent" + s));
+			querier.DropIndex("Parent" + s, "IX_Parent" + s);
+			Assert.False(querier.ContainsIndex("Parent" + s, "IX_Parent" + s));
 
 			querier.ExecuteNonQuery("INSERT INTO Parent" + s + " (Title) VALUES ('kept')");
 			querier.ExecuteNonQuery("INSERT INTO Child" + s + " (Id, ParentId, Name) VALUES (7, 1, 'kept')");
+			querier.ExecuteNonQuery("CREATE INDEX IX_Child" + s + " ON Child" + s + " (Name)");
 			querier.DropAllTableConstraints("Child" + s);
+			Assert.False(querier.ContainsIndex("Child" + s, "IX_Child" + s));
 			Assert.False(querier.ContainsConstraint("Child" + s, "FK_Child" + s));
 			Assert.Equal("kept", querier.ExecuteValue("SELECT Name FROM Child" + s));
 

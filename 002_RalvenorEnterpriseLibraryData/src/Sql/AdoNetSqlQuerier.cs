@@ -171,8 +171,8 @@ namespace Ralvenor.EnterpriseLibrary.Data.Sql
 			indexName = TrimQuotes(indexName);
 			if (ContainsIndex(connectionString, tableName, indexName))
 			{
-				ExecuteNonQuery(connectionString, String.Concat("ALTER TABLE [", escapeIdentifier(tableName), @"]
-						DROP INDEX [", escapeIdentifier(indexName), "]"));
+				ExecuteNonQuery(connectionString, String.Concat("DROP INDEX [", escapeIdentifier(indexName), @"]
+						ON [", escapeIdentifier(tableName), "]"));
 			}
 		}
 
