@@ -61,8 +61,7 @@ namespace SqlServerStandIn
             else if ((match = Regex.Match(statement, @"^DROP\s+INDEX\s+" + Name + @"\s+ON\s+" + Name + @"\s*$", Options)).Success)
             {
                 string index = TSql.Unquote(match.Groups[1].Value), table = TSql.Unquote(match.Groups[2].Value);
-                var plain = PlainIndexes(table).FirstOrDefault(i => i.name.Equals(index, StringComparison.OrdinalIgnoreCase));
-                if (plain.name == null)
+                if (!PlainIndexes(table).Any(i => i.name.Equals(index, StringComparison.OrdinalIgnoreCase)))
                 {
                     // The index of a primary key or unique constraint goes only with its constraint.
                     var key = Regex.Match(StoredSql(table), @"CONSTRAINT\s+" + Regex.Escape(TSql.Quote(index)) + @"\s+(PRIMARY|UNIQUE)\b", Options);
@@ -70,7 +69,7 @@ namespace SqlServerStandIn
                         throw new SqlServerError(3723, $"An explicit DROP INDEX is not allowed on index '{table}.{index}'. It is being used for {key.Groups[1].Value.ToUpperInvariant()} KEY constraint enforcement.");
                     throw new SqlServerError(3701, $"Cannot drop the index '{table}.{index}', because it does not exist or you do not have permission.");
                 }
-                Execute("DROP INDEX " + TSql.Quote(plain.name));
+                Execute("DROP INDEX " + TSql.Quote(index));
             }
             else if ((match = Regex.Match(statement, @"^ALTER\s+TABLE\s+" + Name + @"\s+DROP\s+CONSTRAINT\s+" + Name + @"\s*$", Options)).Success)
             {
