@@ -310,8 +310,7 @@ namespace Ralvenor.EnterpriseLibrary.Data.Base
         /// <inheritdoc />
         public DataRow NewRow()
         {
-            DataRow row = Table.NewRow();
-            return row;
+            return Table.NewRow();
         }
 
         /// <inheritdoc />
